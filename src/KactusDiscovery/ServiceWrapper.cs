@@ -1,0 +1,19 @@
+using System.ServiceModel;
+
+namespace KactusDiscovery
+{
+	/// <summary>
+	/// Builds the WCF client channel of contract T to the application server at net.tcp://valueA:valueB.
+	/// The binding is made in code, since a COM DLL has no configuration file of its own.
+	/// </summary>
+	public class ServiceWrapper<T>
+	{
+		public ServiceWrapper(string valueA, string valueB)
+		{
+			ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), new EndpointAddress(string.Concat("net.tcp://", valueA, ":", valueB, "/KNmIcateWCF")));
+			this.Channel = factory.CreateChannel();
+		}
+
+		public T Channel { get; private set; }
+	}
+}
