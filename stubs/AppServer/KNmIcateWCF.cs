@@ -25,7 +25,7 @@ namespace AppServer
 		private bool logged;
 		private string company;
 
-		public static string Describe(object value)
+		private static string Describe(object value)
 		{
 			if (value is byte[])
 			{
@@ -68,6 +68,16 @@ namespace AppServer
 			}
 		}
 
+		/// <summary>
+		/// Receives a call on a provider that the server holds and answers with its input described.
+		/// </summary>
+		private object Echo(string operation, object[] input)
+		{
+			this.Receive(operation, input);
+			KNmIcateWCF.Provider((string)input[0]);
+			return KNmIcateWCF.Describe(input);
+		}
+
 		public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
 		{
 			this.Receive("AS_ApplyUpdates", new object[] { ProviderName, Delta, MaxErrors, OwnerData });
@@ -93,10 +103,7 @@ namespace AppServer
 
 		public object AS_DataRequest(string ProviderName, object[] Data)
 		{
-			object[] input = new object[] { ProviderName, Data };
-			this.Receive("AS_DataRequest", input);
-			KNmIcateWCF.Provider(ProviderName);
-			return KNmIcateWCF.Describe(input);
+			return this.Echo("AS_DataRequest", new object[] { ProviderName, Data });
 		}
 
 		public object AS_GetProviderNames()
@@ -110,18 +117,12 @@ namespace AppServer
 
 		public object AS_GetParams(string ProviderName, ref object OwnerData)
 		{
-			object[] input = new object[] { ProviderName, OwnerData };
-			this.Receive("AS_GetParams", input);
-			KNmIcateWCF.Provider(ProviderName);
-			return KNmIcateWCF.Describe(input);
+			return this.Echo("AS_GetParams", new object[] { ProviderName, OwnerData });
 		}
 
 		public object AS_RowRequest(string ProviderName, object Row, int RequestType, ref object OwnerData)
 		{
-			object[] input = new object[] { ProviderName, Row, RequestType, OwnerData };
-			this.Receive("AS_RowRequest", input);
-			KNmIcateWCF.Provider(ProviderName);
-			return KNmIcateWCF.Describe(input);
+			return this.Echo("AS_RowRequest", new object[] { ProviderName, Row, RequestType, OwnerData });
 		}
 
 		public void AS_Execute(string ProviderName, string CommandText, ref object Params, ref object OwnerData)
