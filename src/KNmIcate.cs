@@ -51,12 +51,13 @@ namespace KNmIcateBD
 
 		/// <summary>
 		/// Both values are stored so InicializaServer can rebuild the channel after a fault. Each
-		/// call creates a new channel and replaces the old one without closing it.
+		/// call releases the old channel, as Dispose does, and creates a new one.
 		/// </summary>
 		public void Set_Appserver(string valueA, string valueB)
 		{
 			this.g_valueA = valueA;
 			this.g_valueB = valueB;
+			this.Dispose();
 			ServiceWrapper<IKNmIcateWCF> serviceWrapper = new ServiceWrapper<IKNmIcateWCF>(valueA, valueB);
 			this.com = (IKNmIcateWCF)serviceWrapper.Channel;
 		}
@@ -491,9 +492,8 @@ namespace KNmIcateBD
 
 		/// <summary>
 		/// Stores the input before the call so later reconnects repeat this login, even when the
-		/// login itself fails. On a connection or timeout failure it returns 0 with the exception
-		/// text and does not throw. InicializaServer treats 0 as success, so a retry goes ahead
-		/// even when this login could not reach the server.
+		/// login itself fails. On a connection or timeout failure it returns 1 with the exception
+		/// text and does not throw, so InicializaServer raises it and does not retry.
 		/// </summary>
 		public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
 		{
@@ -517,13 +517,13 @@ namespace KNmIcateBD
 				// result before using it as data.
 				p_data_out = 0;
 				p_txtError = communicationException.Message;
-				num = 0;
+				num = 1;
 			}
 			catch (TimeoutException timeoutException)
 			{
 				p_data_out = 0;
 				p_txtError = timeoutException.Message;
-				num = 0;
+				num = 1;
 			}
 			catch (Exception exception)
 			{
@@ -577,8 +577,8 @@ namespace KNmIcateBD
 		}
 
 		/// <summary>
-		/// A faulted channel has to be aborted, because calling Close on it throws. Only the
-		/// current channel is released, and channels replaced by Set_Appserver are not.
+		/// A faulted channel has to be aborted, because calling Close on it throws. Set_Appserver
+		/// releases the channel it replaces the same way.
 		/// </summary>
 		public void Dispose()
 		{
