@@ -24,8 +24,8 @@ namespace KNmIcateBD
 		private object g_data_in;
 		private object g_data_out;
 		private string g_Txterror;
-		private string g_valueA;
-		private string g_valueB;
+		private string g_host;
+		private string g_port;
 
 		public KNmIcate()
 		{
@@ -39,7 +39,7 @@ namespace KNmIcateBD
 		/// </summary>
 		private void InicializaServer()
 		{
-			Set_Appserver(this.g_valueA, this.g_valueB);
+			Set_Appserver(this.g_host, this.g_port);
 			// ProgramLogin overwrites g_data_in with the same value and fills g_data_out and
 			// g_Txterror, so the stored login survives for the next reconnect.
 			int num = ProgramLogin(this.g_data_in, out this.g_data_out, out this.g_Txterror);
@@ -53,12 +53,12 @@ namespace KNmIcateBD
 		/// Both values are stored so InicializaServer can rebuild the channel after a fault. Each
 		/// call releases the old channel, as Dispose does, and creates a new one.
 		/// </summary>
-		public void Set_Appserver(string valueA, string valueB)
+		public void Set_Appserver(string host, string port)
 		{
-			this.g_valueA = valueA;
-			this.g_valueB = valueB;
+			this.g_host = host;
+			this.g_port = port;
 			this.Dispose();
-			ServiceWrapper<IKNmIcateWCF> serviceWrapper = new ServiceWrapper<IKNmIcateWCF>(valueA, valueB);
+			ServiceWrapper<IKNmIcateWCF> serviceWrapper = new ServiceWrapper<IKNmIcateWCF>(host, port);
 			this.com = (IKNmIcateWCF)serviceWrapper.Channel;
 		}
 
