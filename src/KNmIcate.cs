@@ -4,7 +4,6 @@ using Midas;
 using System;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
-using System.ServiceModel.Configuration;
 
 namespace KNmIcateBD
 {
@@ -59,7 +58,7 @@ namespace KNmIcateBD
 			this.g_port = port;
 			this.Dispose();
 			ServiceWrapper<IKNmIcateWCF> serviceWrapper = new ServiceWrapper<IKNmIcateWCF>(host, port);
-			this.com = (IKNmIcateWCF)serviceWrapper.Channel;
+			this.com = serviceWrapper.Channel;
 		}
 
 		/// <summary>
@@ -69,17 +68,14 @@ namespace KNmIcateBD
 		/// </summary>
 		public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
 		{
-			object array;
-			object obj;
-			object obj1;
 			try
 			{
-				array = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-				if (array == null)
+				object obj = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+				if (obj == null)
 				{
 					return System.DBNull.Value;
 				}
-				return array;
+				return obj;
 			}
 			catch (FaultException faultException)
 			{
@@ -88,7 +84,7 @@ namespace KNmIcateBD
 			catch (CommunicationException)
 			{
 				this.InicializaServer();
-				obj = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+				object obj = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
 				if (obj == null)
 				{
 					return System.DBNull.Value;
@@ -98,12 +94,12 @@ namespace KNmIcateBD
 			catch (TimeoutException)
 			{
 				this.InicializaServer();
-				obj1 = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-				if (obj1 == null)
+				object obj = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+				if (obj == null)
 				{
 					return System.DBNull.Value;
 				}
-				return obj1;
+				return obj;
 			}
 			catch (Exception exception)
 			{
@@ -232,9 +228,6 @@ namespace KNmIcateBD
 		/// </summary>
 		public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object Params, ref object OwnerData)
 		{
-			object array;
-			object obj;
-			object obj1;
 			if (CommandText == null)
 			{
 				CommandText = "";
@@ -256,11 +249,11 @@ namespace KNmIcateBD
 			}
 			try
 			{
-				array = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref pars, ref OwnerData);
+				object obj = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref pars, ref OwnerData);
 				// Params is reset to an empty string after every successful call. Any array the
 				// service returned through ref is therefore not passed back to the caller.
 				Params = "";
-				return array;
+				return obj;
 			}
 			catch (FaultException faultException)
 			{
@@ -269,16 +262,16 @@ namespace KNmIcateBD
 			catch (CommunicationException)
 			{
 				this.InicializaServer();
-				obj = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref pars, ref OwnerData);
+				object obj = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref pars, ref OwnerData);
 				Params = "";
 				return obj;
 			}
 			catch (TimeoutException)
 			{
 				this.InicializaServer();
-				obj1 = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref pars, ref OwnerData);
+				object obj = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref pars, ref OwnerData);
 				Params = "";
-				return obj1;
+				return obj;
 			}
 			catch (Exception exception)
 			{
@@ -399,12 +392,6 @@ namespace KNmIcateBD
 			object[] objArray;
 			object[] dataOut;
 			int num;
-			object[] objArray1;
-			object[] dataOut1;
-			int num1;
-			object[] objArray2;
-			object[] dataOut2;
-			int num2;
 			try
 			{
 				objArray = (object[])pDataIN;
@@ -419,18 +406,18 @@ namespace KNmIcateBD
 			catch (CommunicationException)
 			{
 				this.InicializaServer();
-				objArray1 = (object[])pDataIN;
-				num1 = this.com.EjecutarSQL(objArray1, out dataOut1, out pStError);
-				pDataOUT = dataOut1;
-				return num1;
+				objArray = (object[])pDataIN;
+				num = this.com.EjecutarSQL(objArray, out dataOut, out pStError);
+				pDataOUT = dataOut;
+				return num;
 			}
 			catch (TimeoutException)
 			{
 				this.InicializaServer();
-				objArray2 = (object[])pDataIN;
-				num2 = this.com.EjecutarSQL(objArray2, out dataOut2, out pStError);
-				pDataOUT = dataOut2;
-				return num2;
+				objArray = (object[])pDataIN;
+				num = this.com.EjecutarSQL(objArray, out dataOut, out pStError);
+				pDataOUT = dataOut;
+				return num;
 			}
 			catch (Exception exception)
 			{
@@ -440,12 +427,10 @@ namespace KNmIcateBD
 
 		public int GenerarRMT(object pDataIN)
 		{
-			int num;
 			try
 			{
 				object[] objArray = (object[])pDataIN;
-				num = this.com.GenerarRMT(objArray);
-				return num;
+				return this.com.GenerarRMT(objArray);
 			}
 			catch (FaultException faultException)
 			{
@@ -497,15 +482,14 @@ namespace KNmIcateBD
 		/// </summary>
 		public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
 		{
-			int num;
 			try
 			{
 				this.g_data_in = p_data_in;
 				object[] obj = (object[])p_data_in;
 				object[] dataOut;
-				int num1 = this.com.ProgramLogin(obj, out dataOut, out p_txtError);
+				int num = this.com.ProgramLogin(obj, out dataOut, out p_txtError);
 				p_data_out = dataOut;
-				return num1;
+				return num;
 			}
 			catch (FaultException faultException)
 			{
@@ -517,19 +501,18 @@ namespace KNmIcateBD
 				// result before using it as data.
 				p_data_out = 0;
 				p_txtError = communicationException.Message;
-				num = 1;
+				return 1;
 			}
 			catch (TimeoutException timeoutException)
 			{
 				p_data_out = 0;
 				p_txtError = timeoutException.Message;
-				num = 1;
+				return 1;
 			}
 			catch (Exception exception)
 			{
 				throw new COMException(exception.Message);
 			}
-			return num;
 		}
 
 		/// <summary>
